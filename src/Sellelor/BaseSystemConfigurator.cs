@@ -1,0 +1,28 @@
+using Sellelor.Interfaces;
+using Microsoft.Win32;
+
+namespace Sellelor
+{
+    /// <summary>
+    /// Base for per-model configurators; holds the model name that ends up in the registry.
+    /// </summary>
+    public abstract class BaseSystemConfigurator : IConfigurator
+    {
+        public string SystemModel { get; set; }
+
+        /// <summary>
+        /// Writes the S91xx model to the registry.
+        /// </summary>
+        protected void Configure()
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey("SOFTWARE", true))
+            {
+                var foo = key?.OpenSubKey("Keysight", true) ?? key?.CreateSubKey("Keysight");
+
+                var bar = foo?.OpenSubKey("S910x", true) ?? foo?.CreateSubKey("S910x");
+
+                bar?.SetValue("Model", SystemModel, RegistryValueKind.String);
+            }
+        }
+    }
+}

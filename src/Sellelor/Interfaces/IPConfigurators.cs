@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+
+namespace Sellelor.Interfaces
+{
+    /// <summary>
+    /// Holds strings so an adapter without IPv4 comes back as nulls rather than an exception.
+    /// </summary>
+    public struct IpInfo
+    {
+        public string subnet { get; set; }
+        
+        public string address { get; set; }
+
+        /// <summary>
+        /// Lets callers write var (ip, mask) = info; the address comes first, then the subnet.
+        /// </summary>
+        public void Deconstruct(out string adapterip, out string s)
+        {
+            adapterip = address;
+            s = subnet;
+        }
+    }
+
+    public interface INetworkConfigurator
+    {
+        string GetIdFromNetworkName(string networkName);
+        void SetStaticIp(string id, string ipAddress, string subnetMask);
+        List<string> GetEthernetNetworkAdapterNames();
+        IpInfo GetAdapterInfo(string name);
+    }
+
+    public interface IDhcpConfigurator
+    {
+        /// <summary>
+        /// The interface address also serves as the DNS server, gateway and DHCP local IP.
+        /// </summary>
+        void SetupDhcp(string interfaceAddress, string subnetMask, string startingPoolAddress, int reservationPoolSize);
+    }
+    
+    public interface IFirewallConfigurator
+    {
+        void Config(string ciuIpAddress);
+    }
+
+    public interface IXappsConfigurator
+    {
+        void Config();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sellelor.Interfaces
+{
+    public interface IXappsConfigurator
+    {
+        /// <summary>
+        /// Takes no input; all settings come from the implementation.
+        /// </summary>
+        void Config();
+    }
+}

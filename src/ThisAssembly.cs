@@ -1,0 +1,39 @@
+/// <summary>
+/// Build-time version constants describing the source revision this assembly was produced from;
+/// nothing in the shown code reads them at run time.
+/// </summary>
+internal class ThisAssembly
+{
+    public class Git
+    {
+        public const string Sha = "ffe019841cca0dd1d38bde3db653b461e7c2264b";
+        public const string Commit = "ffe01984";
+        public const string Commits = "68";
+        public const string Branch = "remotes/boltsource/release/rel2a";
+        public const string Tag = "v3.3.0-68-gffe01984";
+        public const string BaseTag = "v3.3.0";
+        public const bool IsDirty = false;
+        public const string IsDirtyString = "false";
+
+        public class BaseVersion
+        {
+            public const string Major = "3";
+            public const string Minor = "3";
+            public const string Patch = "0";
+        }
+
+        /// <summary>
+        /// Semantic version derived from the tag: the patch number here equals the commit count
+        /// since the base tag (68), not the base patch.
+        /// </summary>
+        public class SemVer
+        {
+            public const string Major = "3";
+            public const string Minor = "3";
+            public const string Patch = "68";
+            public const string Label = "";
+            public const string DashLabel = "";
+            public const string Source = "Tag";
+        }
+    }
+}
