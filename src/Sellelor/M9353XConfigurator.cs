@@ -5,14 +5,16 @@ namespace Sellelor
     public class M9353XConfigurator : Interfaces.IConfigurator
     {
         private readonly List<Discovery.Module> modules;
-        private readonly HeadConfigurator.M9353HeadConfigurator uciuConfig;
+        private readonly HeadConfigurator.UCiuHeadConfigurator uciuConfig;
         private readonly M9353XListGenerator list;
         private readonly SwitchConfigurator sw;
         private readonly XappsConfigurator xapps;
         private readonly AppConfigTweaker ciuService;
         private readonly AppConfigTweaker serviceManager;
 
-        public M9353XConfigurator(List<Discovery.Module> modules, HeadConfigurator.M9353HeadConfigurator uciuConfig, M9353XListGenerator list, SwitchConfigurator sw, XappsConfigurator xapps, AppConfigTweaker serviceManager, AppConfigTweaker ciuService)
+        public string SystemModel { get; set; }
+
+        public M9353XConfigurator(List<Discovery.Module> modules, HeadConfigurator.UCiuHeadConfigurator uciuConfig, M9353XListGenerator list, SwitchConfigurator sw, XappsConfigurator xapps, AppConfigTweaker serviceManager, AppConfigTweaker ciuService)
         {
             this.modules = modules;
             this.uciuConfig = uciuConfig;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Resources;
 using Sellelor.Discovery;
 using HeadConfigurator;
-using Keysight.Iina;
-using Keysight.Iina.PimWrapperCommon;
 using NLog;
 
 

@@ -20,30 +20,4 @@ namespace Sellelor.Interfaces
             s = subnet;
         }
     }
-
-    public interface INetworkConfigurator
-    {
-        string GetIdFromNetworkName(string networkName);
-        void SetStaticIp(string id, string ipAddress, string subnetMask);
-        List<string> GetEthernetNetworkAdapterNames();
-        IpInfo GetAdapterInfo(string name);
-    }
-
-    public interface IDhcpConfigurator
-    {
-        /// <summary>
-        /// The interface address also serves as the DNS server, gateway and DHCP local IP.
-        /// </summary>
-        void SetupDhcp(string interfaceAddress, string subnetMask, string startingPoolAddress, int reservationPoolSize);
-    }
-    
-    public interface IFirewallConfigurator
-    {
-        void Config(string ciuIpAddress);
-    }
-
-    public interface IXappsConfigurator
-    {
-        void Config();
-    }
 }
