@@ -9,7 +9,8 @@
  *     name vendor-id product-id slot chassis model-name [alias]
  * with the two ids in hex, for example
  *     PXI0::CHASSIS1::SLOT3::FUNC0::INSTR 15BC 133B 3 1 M9410A VXT1
- * Lines that do not hold at least the first six fields are passed over.
+ * A resource listed without a model name has no VI_ATTR_MODEL_NAME. Lines that do not hold at
+ * least the first five fields are passed over.
  */
 #include <ctype.h>
 #include <stdio.h>
@@ -110,9 +111,10 @@ ViStatus viOpenDefaultRM(ViSession *sesn)
     while (resource_count < MAX_RESOURCES && fgets(line, sizeof line, file) != NULL)
     {
         struct resource *r = &resources[resource_count];
+        r->model[0] = '\0';
         r->alias[0] = '\0';
         if (sscanf(line, "%255s %x %x %d %d %255s %255s",
-                   r->name, &r->vendor, &r->product, &r->slot, &r->chassis, r->model, r->alias) >= 6)
+                   r->name, &r->vendor, &r->product, &r->slot, &r->chassis, r->model, r->alias) >= 5)
         {
             resource_count++;
         }
@@ -233,6 +235,10 @@ ViStatus viGetAttribute(ViSession vi, ViAttr attribute, void *state)
         *(short *)state = (short)r->chassis;
         return VI_SUCCESS;
     case VI_ATTR_MODEL_NAME:
+        if (r->model[0] == '\0')
+        {
+            return VI_ERROR_NSUP_ATTR;
+        }
         strcpy((char *)state, r->model);
         return VI_SUCCESS;
     default:
