@@ -63,8 +63,9 @@ namespace Sellelor.Discovery
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
         private delegate int GetAttributeStringFunction(int vi, int attribute, StringBuilder attrState);
 
+        // Passed by ref from a zeroed value, so a 16-bit attribute leaves the upper bytes zero.
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        private delegate int GetAttributeIntFunction(int vi, int attribute, out int attrState);
+        private delegate int GetAttributeIntFunction(int vi, int attribute, ref int attrState);
 
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
         private delegate int GetAttributeShortFunction(int vi, int attribute, out short attrState);
@@ -141,8 +142,11 @@ namespace Sellelor.Discovery
         public static int viGetAttribute(int vi, int attribute, StringBuilder attrState) =>
             getAttributeString(vi, attribute, attrState);
 
-        public static int viGetAttribute(int vi, int attribute, out int attrState) =>
-            getAttributeInt(vi, attribute, out attrState);
+        public static int viGetAttribute(int vi, int attribute, out int attrState)
+        {
+            attrState = 0;
+            return getAttributeInt(vi, attribute, ref attrState);
+        }
 
         public static int viGetAttribute(int vi, int attribute, out short attrState) =>
             getAttributeShort(vi, attribute, out attrState);
