@@ -41,12 +41,10 @@ namespace Sellelor
         {
             try
             {
-                // Failures deleting (missing file, locked file) are swallowed; a locked file will
-                // then fail at the StreamWriter below instead.
+                // Only a missing folder is swallowed; a locked file throws here.
                 File.Delete(path);
             }
-            // ReSharper disable once EmptyGeneralCatchClause
-            catch
+            catch (DirectoryNotFoundException)
             {
                 // no-op (don't care that the file was deleted).
             }

@@ -16,11 +16,9 @@ namespace Sellelor
         protected void Configure()
         {
             using (var key = Registry.LocalMachine.OpenSubKey("SOFTWARE", true))
+            using (var foo = key?.OpenSubKey("Keysight", true) ?? key?.CreateSubKey("Keysight"))
+            using (var bar = foo?.OpenSubKey("S910x", true) ?? foo?.CreateSubKey("S910x"))
             {
-                var foo = key?.OpenSubKey("Keysight", true) ?? key?.CreateSubKey("Keysight");
-
-                var bar = foo?.OpenSubKey("S910x", true) ?? foo?.CreateSubKey("S910x");
-
                 bar?.SetValue("Model", SystemModel, RegistryValueKind.String);
             }
         }

@@ -129,7 +129,7 @@ namespace Sellelor
                     hardware.NumHeads--;
                 }
             }
-            else // Only using heads
+            else if (hardware.NumHeads > 0) // Only using heads
             {
                 switchedDevices.Add(new SwitchedDevice
                 {
@@ -137,8 +137,6 @@ namespace Sellelor
                     Address = switches[0].ResourceName,
                     Type = SwitchedDeviceType.Head
                 });
-                // With NumHeads already zero this goes negative, yet the first switch is still
-                // routed as a head.
                 hardware.NumHeads--;
                 if (switches.Length == 2 && hardware.NumHeads > 0)
                 {

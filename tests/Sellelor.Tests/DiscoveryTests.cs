@@ -9,8 +9,8 @@ using static Sellelor.Tests.TestSupport;
 namespace Sellelor.Tests
 {
     /// <summary>
-    /// Discovery through the VISA stand-in of stubs/visa, found through LD_LIBRARY_PATH; the cache
-    /// file lies in the folder an installer would make.
+    /// Discovery through the VISA stand-in of stubs/visa, found through LD_LIBRARY_PATH; each test
+    /// starts without the cache folder.
     /// </summary>
     public class DiscoveryTests : IDisposable
     {
@@ -21,13 +21,16 @@ namespace Sellelor.Tests
 
         public DiscoveryTests()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(cache));
+            Dispose();
             Environment.SetEnvironmentVariable("VISA_STUB_RESOURCES", resources);
         }
 
         public void Dispose()
         {
-            File.Delete(cache);
+            if (Directory.Exists(Path.GetDirectoryName(cache)))
+            {
+                Directory.Delete(Path.GetDirectoryName(cache), true);
+            }
         }
 
         private static List<string> Describe(IEnumerable<Module> modules)
@@ -66,7 +69,7 @@ namespace Sellelor.Tests
         }
 
         [Fact]
-        public void ALibraryThatCannotBeLoadedGivesAnEmptyListAndAFindError()
+        public void ALibraryThatCannotBeLoadedGivesAnEmptyListThatIsNotCachedAndAFindError()
         {
             File.WriteAllLines(resources, new[] { "PXI0::CHASSIS1::SLOT2::FUNC0::INSTR 15BC 133B 2 1 M9410A" });
             var library = (Environment.GetEnvironmentVariable("LD_LIBRARY_PATH") ?? "").Split(':')
@@ -80,6 +83,7 @@ namespace Sellelor.Tests
             {
                 File.Move(library + ".hidden", library);
             }
+            Assert.Equal(new[] { "1/2 M9410A" }, Describe(new ModuleDiscovery().Refresh(false)));
 
             var error = Assert.Throws<Exception>(() => new DeviceFinder(new Dictionary<string, string>(), "no-such-visa.dll").Find(new List<string>()));
             Assert.Equal("Unable to open AbsIO library with visa: no-such-visa.dll", error.Message);

@@ -306,9 +306,10 @@ namespace Sellelor.Discovery
                 {
                     throw new Exception("Unexpected exception while finding modules", ex);
                 }
-
-                // The library is closed only when no exception was thrown.
-                status = AbsIO.CloseLibrary();
+                finally
+                {
+                    status = AbsIO.CloseLibrary();
+                }
             }
             else
             {

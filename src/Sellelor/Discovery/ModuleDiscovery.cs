@@ -55,16 +55,20 @@ namespace Sellelor.Discovery
                 return Deserialize();
             }
             Logger.Info("Refreshing modules.");
-            // A failed search yields an empty list, which is still saved and then reused on later
-            // starts.
+            // A failed search yields null: an empty list is returned and the cache is left as it
+            // was.
             List<Module> result = GetBaseModules();
+            if (result == null)
+            {
+                return new List<Module>();
+            }
             Serialize(result);
             return result;
         }
 
         private void Serialize(List<Module> result)
         {
-            // Throws if the cache directory does not exist.
+            Directory.CreateDirectory(Path.GetDirectoryName(serializePath));
             using (StreamWriter serializeWriter = new StreamWriter(serializePath))
             {
                 XmlSerializer serializer =
@@ -103,7 +107,7 @@ namespace Sellelor.Discovery
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return new List<Module>();
+                return null;
             }
             foreach (var module in result)
             {
