@@ -16,10 +16,10 @@ namespace Sellelor
         protected void Configure()
         {
             using (var key = Registry.LocalMachine.OpenSubKey("SOFTWARE", true))
-            using (var foo = key?.OpenSubKey("Keysight", true) ?? key?.CreateSubKey("Keysight"))
-            using (var bar = foo?.OpenSubKey("S910x", true) ?? foo?.CreateSubKey("S910x"))
+            using (var keysightKey = key?.OpenSubKey("Keysight", true) ?? key?.CreateSubKey("Keysight"))
+            using (var modelKey = keysightKey?.OpenSubKey("S910x", true) ?? keysightKey?.CreateSubKey("S910x"))
             {
-                bar?.SetValue("Model", SystemModel, RegistryValueKind.String);
+                modelKey?.SetValue("Model", SystemModel, RegistryValueKind.String);
             }
         }
     }
