@@ -76,11 +76,11 @@ namespace Sellelor.Discovery
             const int VI_FIND_BUFLEN = 256;
             const int VI_SUCCESS = 0;
 
-            const int VI_ATTR_MAINFRAME_LA = -1073807241;
-            const int VI_ATTR_VID = 1073676505;
-            const int VI_ATTR_PID = 1073676511;
+            const int VI_ATTR_MODEL_NAME = -1073807241;
+            const int VI_ATTR_MANF_ID = 1073676505;
+            const int VI_ATTR_MODEL_CODE = 1073676511;
             const int VI_ATTR_SLOT = 1073676520;
-            const int VI_ATTR_CHASSIS = 1073676806;
+            const int VI_ATTR_PXI_CHASSIS = 1073676806;
 
             // Each search starts from an empty list, so repeated calls do not pile up duplicates.
             mModuleList.Clear();
@@ -162,14 +162,14 @@ namespace Sellelor.Discovery
                                     board = 0;
                                     status = AbsIO.viParseRsrc(defaultRM, instrResourceName, ref interfaceType, ref board);
 
-                                    // Interface type 7 takes the model from the mainframe
+                                    // Interface type 7 takes the model from the model name
                                     // attribute; this path never reads slot or chassis, so they
                                     // stay 0.
                                     if (interfaceType == 7)
                                     {
                                         // get model for MXI card
                                         StringBuilder modelName = new StringBuilder(VI_FIND_BUFLEN);
-                                        status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_MAINFRAME_LA, modelName);
+                                        status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_MODEL_NAME, modelName);
                                         if (status == VI_SUCCESS)
                                         {
                                             model = modelName.ToString();
@@ -180,10 +180,10 @@ namespace Sellelor.Discovery
                                         // VISA does support PXI attributes other than USB
                                         int vid = 0;
                                         int pid = 0;
-                                        status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_VID, out vid);
+                                        status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_MANF_ID, out vid);
                                         if (status == VI_SUCCESS)
                                         {
-                                            status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_PID, out pid);
+                                            status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_MODEL_CODE, out pid);
                                         }
 
                                         if (status == VI_SUCCESS)
@@ -210,15 +210,15 @@ namespace Sellelor.Discovery
                                         }
 
                                         // chassis
-                                        status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_CHASSIS, out chassis);
-                                        // same as above with VI_ATTR_SLOT when VI_ATTR_CHASSIS is not least than VI_SUCCESS trying read the attribute second  time
+                                        status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_PXI_CHASSIS, out chassis);
+                                        // same as above with VI_ATTR_SLOT when VI_ATTR_PXI_CHASSIS is not least than VI_SUCCESS trying read the attribute second  time
                                         // See AgentWrapper error 8338
                                         if (status != VI_SUCCESS || chassis <= 0)
                                         {
                                             // Same single retry as the slot, applied to the
                                             // chassis number.
                                             System.Threading.Thread.Sleep(100);
-                                            status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_CHASSIS, out chassis);
+                                            status = AbsIO.viGetAttribute(instrHnd, VI_ATTR_PXI_CHASSIS, out chassis);
                                         }
                                     }
                                 }
@@ -260,12 +260,12 @@ namespace Sellelor.Discovery
                                 string logicalAddress = "";
                                 try
                                 {
-                                    StringBuilder up;
-                                    StringBuilder ul;
+                                    StringBuilder resourceClass;
+                                    StringBuilder unaliasedName;
                                     StringBuilder la;
 
-                                    up = new StringBuilder(VI_FIND_BUFLEN);
-                                    ul = new StringBuilder(VI_FIND_BUFLEN);
+                                    resourceClass = new StringBuilder(VI_FIND_BUFLEN);
+                                    unaliasedName = new StringBuilder(VI_FIND_BUFLEN);
                                     la = new StringBuilder(VI_FIND_BUFLEN);
 
                                     board = 0;
@@ -273,7 +273,7 @@ namespace Sellelor.Discovery
                                     List<string> option = new List<string>();
                                     // The logical address from the extended parse becomes the only
                                     // alias; on failure Alias is an empty list.
-                                    status = AbsIO.viParseRsrcEx(defaultRM, instrResourceName, ref board, ref intfNum, up, ul, la);
+                                    status = AbsIO.viParseRsrcEx(defaultRM, instrResourceName, ref board, ref intfNum, resourceClass, unaliasedName, la);
                                     if (status == VI_SUCCESS)
                                     {
                                         logicalAddress = la.ToString();
