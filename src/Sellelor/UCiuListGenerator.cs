@@ -40,10 +40,10 @@ namespace Sellelor
         /// </summary>
         public IEnumerable<HeadController> GenerateHeadControllerList(List<Module> modules)
         {
-            // Each count is a separate pass over the list. First-generation analyzers (IsVxt) and
-            // the newer kind (IsVxt25) are counted apart, because the layouts tell them apart.
-            int numFirstGenVxts = modules.Count(x => x.IsVxt());
-            int numVxts         = modules.Count(x => x.IsVxt25());
+            // Each count is a separate pass over the list. All analyzers (IsVxt) and the VXT2.5
+            // ones alone (IsVxt25) are counted apart, because the layouts tell them apart.
+            int numVxts         = modules.Count(x => x.IsVxt());
+            int numVxt25s       = modules.Count(x => x.IsVxt25());
             int numUcius        = modules.Count(x => x.IsUciu());
             int numSwitches     = modules.Count(x => x.IsSwitch());
             // The cases are tried top to bottom and the first whose guard holds wins. Several
@@ -52,9 +52,9 @@ namespace Sellelor
             // below.
             switch (numUcius)
             {
-                // Four uCIUs and four first-generation analyzers: two mirrored halves, each with
+                // Four uCIUs and four analyzers: two mirrored halves, each with
                 // two uCIUs either side of one LO.
-                case 4 when numFirstGenVxts == 4:
+                case 4 when numVxts == 4:
                 {
                     // Index in this list is the expected slot position. Entry 0 has no matching
                     // case below, so the chassis slot counts toward the length but its model is
@@ -118,7 +118,7 @@ namespace Sellelor
                 }
                 // Three uCIUs: the first two share the LO at 6, and the third has its own LO at
                 // 12.
-                case 3 when numFirstGenVxts == 3:
+                case 3 when numVxts == 3:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
@@ -170,9 +170,9 @@ namespace Sellelor
                     yield return GenHeadController(modules, 11, 12);
                     yield break;
                 }
-                // The guard also requires no newer analyzers, so a chassis that mixes both kinds
-                // falls past this case.
-                case 2 when numFirstGenVxts == 2 && numVxts == 0:
+                // The guard also requires no VXT2.5 analyzers, so a chassis that holds any falls
+                // past this case.
+                case 2 when numVxts == 2 && numVxt25s == 0:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
@@ -218,9 +218,9 @@ namespace Sellelor
                     yield return GenHeadController(modules, 8, 6);
                     yield break;
                 }
-                // Same first nine slots as the two-analyzer layout, plus two more first-generation
-                // analyzers at the end. The pairing is the same as the case above.
-                case 2 when numFirstGenVxts == 4:
+                // Same first nine slots as the two-analyzer layout, plus two more analyzers at
+                // the end. The pairing is the same as the case above.
+                case 2 when numVxts == 4:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
@@ -267,9 +267,9 @@ namespace Sellelor
                     yield return GenHeadController(modules, 8, 6);
                     yield break;
                 }
-                // Newer-analyzer layout with no switches. Its "VXT" label is checked with IsVxt25,
-                // so first-generation analyzers fail here.
-                case 2 when numVxts == 2 && numSwitches == 0:
+                // VXT2.5 layout with no switches. Its "VXT" label is checked with IsVxt25, so other
+                // analyzers fail here.
+                case 2 when numVxt25s == 2 && numSwitches == 0:
                 {
                     List<string> arch = new List<string>
                     {
@@ -311,8 +311,8 @@ namespace Sellelor
                     yield break;
                 }
                 // Single-head layouts begin here. The uCIU is always at 3 and its LO at 4, except
-                // in the newer-analyzer layout.
-                case 1 when numFirstGenVxts == 1 && numVxts == 0:
+                // in the VXT2.5 layout.
+                case 1 when numVxts == 1 && numVxt25s == 0:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
@@ -354,10 +354,10 @@ namespace Sellelor
                     yield break;
                 }
                 // This must stay ahead of the next case. Both match one uCIU with two
-                // first-generation analyzers, and only the switch count of four picks this
+                // analyzers, and only the switch count of four picks this
                 // ten-slot layout. Moving it later would route such a chassis to the seven-slot
                 // check, which then fails on length.
-                case 1 when numFirstGenVxts == 2 && numSwitches == 4:
+                case 1 when numVxts == 2 && numSwitches == 4:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
@@ -402,8 +402,8 @@ namespace Sellelor
                     yield return GenHeadController(modules, 3, 4);
                     yield break;
                 }
-                // Reached for two first-generation analyzers when the switch count is not four.
-                case 1 when numFirstGenVxts == 2 && numVxts == 0:
+                // Reached for two analyzers when the switch count is not four.
+                case 1 when numVxts == 2 && numVxt25s == 0:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
@@ -447,7 +447,7 @@ namespace Sellelor
                 }
                 // Compact layout with no switches, so every slot shifts down by one: the uCIU is
                 // at 2 and its LO at 3.
-                case 1 when numVxts == 1 && numSwitches == 0:
+                case 1 when numVxt25s == 1 && numSwitches == 0:
                 {
                     List<string> arch = new List<string>
                     {"Chassis",
