@@ -51,7 +51,7 @@ namespace Sellelor
             rule.Description = description;
             rule.Direction = NET_FW_RULE_DIRECTION_.NET_FW_RULE_DIR_IN;
             //https://msdn.microsoft.com/en-us/library/windows/desktop/aa394190(v=vs.85).aspx
-            rule.Protocol = 17;
+            rule.Protocol = (int) NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP;
             rule.Enabled = true;
             rule.Name = name;
             rule.RemoteAddresses = ciuIpAddress;
