@@ -14,10 +14,10 @@ namespace Sellelor.Interfaces
         /// <summary>
         /// Lets callers write var (ip, mask) = info; the address comes first, then the subnet.
         /// </summary>
-        public void Deconstruct(out string adapterip, out string s)
+        public void Deconstruct(out string adapterip, out string subnetMask)
         {
             adapterip = address;
-            s = subnet;
+            subnetMask = subnet;
         }
     }
 }
